@@ -109,7 +109,12 @@ namespace GB12.Tests
         [Fact]
         public void BuildABPOS_FillsSalesOrderCustomerAndYarnLots()
         {
-            Insert(orderLines);
+            // a lot and a weight whose text ends another's: each is kept
+            Insert(orderLines.Concat(new[]
+            {
+                "ZUTEI VALUES ('00','WB','000001','001','P4',2550,'20261205'),('00','WB','000001','001','P5',500,'20261205')",
+                "GPDAT VALUES ('P4','ALOT-A'),('P5','LOT-C')",
+            }).ToArray());
             DataRow dwABPOS = Criteria("WB", "000001", "001", "N");
             foreach (string column in new GB12Report(dicGlobalPara).columns)
             {
@@ -120,8 +125,8 @@ namespace GB12.Tests
 
             Assert.Equal("上海纺织 20261120 VK100001010 20261231", dwABPOS["KDKUNDNA"] + " " + dwABPOS["VORDERDATE"] + " "
                 + dwABPOS["VKPAUFKRS"] + dwABPOS["VKPAUFLFD"] + dwABPOS["VKPAUFPOS"] + " " + dwABPOS["VKPWUTERM"]);
-            Assert.Equal(new[] { "LOT-A", "LOT-B" }, dwABPOS["GPSPPART"].ToString().Split('\n').OrderBy(s => s));
-            Assert.Equal(new[] { "25.5", "50" }, dwABPOS["ZUEINTKG"].ToString().Split('\n').OrderBy(s => s));
+            Assert.Equal(new[] { "ALOT-A", "LOT-A", "LOT-B", "LOT-C" }, dwABPOS["GPSPPART"].ToString().Split('\n').OrderBy(s => s));
+            Assert.Equal(new[] { "25.5", "5", "50" }, dwABPOS["ZUEINTKG"].ToString().Split('\n').OrderBy(s => s));
             Assert.Equal("20261205", dwABPOS["ZUNEUDAT"]);
         }
 

@@ -273,7 +273,7 @@ namespace WPFExcelReport
                       dr["GPSPPART"] = temppart1;
                       temp = temppart1 +";";
 
-                      if (!temppart.Contains(temp) && temp!=";")
+                      if (!(";" + temppart).Contains(";" + temp) && temp!=";")
                       {
                         temppart += temp;
                       }
@@ -281,7 +281,7 @@ namespace WPFExcelReport
                       dwABPOS["ZUEINTKG"] = dr["ZUEINTKG"];
                       temp = dr["ZUEINTKG"].ToString().Trim()+";";
 
-                      if (!tempstr1.Contains(temp) && temp != ";")
+                      if (!(";" + tempstr1).Contains(";" + temp) && temp != ";")
                       {
                           tempstr1 += temp;
                       }
