@@ -40,10 +40,6 @@ namespace WPFExcelReport
             {
                 OracleCommand sqlCommand = OracleDB.CreateCommand();
 
-                string VKAbpaufKrs = dwABPOS["ABPAUFKRS"].ToString();
-                string VKAbpaufLfd = dwABPOS["ABPAUFLFD"].ToString();
-                string VKAbpaufPos = dwABPOS["ABPAUFPOS"].ToString();
-
                 sqlCommand.CommandText = "SELECT DISTINCT ABPAUFKRS,ABPAUFLFD,ABPAUFPOS,ABPART, ABPVAR, ABPFARBE,0 as ABPRESMGE,P.ABPERLKZ,P.ABPERLDAT,GAART,GAVAR,GAFARBE,GAKG1,GAKG2,GAKG3,GAKG4,GAKG5,GAKG6,GAKG7,GSAGARNNR AS HLTNUM FROM  ABPOS P JOIN GAAUF F ON P.ABPAUFART IN ('WB','PR') AND F.GAAUFKRS=P.ABPAUFKRS AND F.GAAUFLFD=P.ABPAUFLFD AND F.GAAUFPOS=P.ABPAUFPOS LEFT JOIN GSDAT B ON F.GAMANDANT = B.GSMANDANT AND F.GAART = B.GSART AND F.GAVAR = B.GSVAR  WHERE ABPMANDANT='00'  AND ABPERLKZ=:ABPERLKZ ORDER BY  1,2,3"; 
 
                 sqlCommand.Parameters.Add("ABPERLKZ", OracleType.NVarChar).Value = dwABPOS["ABPERLKZ"].ToString();
@@ -95,10 +91,6 @@ namespace WPFExcelReport
             try
             {
                 OracleCommand sqlCommand = OracleDB.CreateCommand();
-
-                string VKAbpaufKrs = dwABPOS["ABPAUFKRS"].ToString();
-                string VKAbpaufLfd = dwABPOS["ABPAUFLFD"].ToString();
-                string VKAbpaufPos = dwABPOS["ABPAUFPOS"].ToString();
 
                 sqlCommand.CommandText = "SELECT DISTINCT P.ABPAUFART,W.ABPAUFKRS,W.ABPAUFLFD,W.ABPAUFPOS,W.ABPART,0 as ABPRESMGE,W.ABPVAR, W.ABPFARBE, GAART,GAVAR,GAFARBE,GAKG1,GAKG2,GAKG3,GAKG4,GAKG5,GAKG6,GAKG7  FROM  ABPOS P JOIN GAAUF F ON P.ABPAUFART IN ('VW') AND F.GAAUFKRS=P.ABPAUFKRS AND F.GAAUFLFD=P.ABPAUFLFD AND F.GAAUFPOS=P.ABPAUFPOS RIGHT JOIN ABAUFM MU ON P.ABPAUFKRS=MU.ABAAUFKRS AND P.ABPAUFLFD=MU.ABAAUFLFD AND P.ABPAUFPOS=MU.ABAAUFPOS RIGHT JOIN ABPOS W ON W.ABPAUFKRS=MU.ABAVKAUFKRS AND W.ABPAUFLFD=MU.ABAVKAUFLFD AND W.ABPAUFPOS=MU.ABAVKAUFPOS  WHERE P.ABPMANDANT='00'  AND P.ABPERLKZ=:ABPERLKZ AND GAKG3>0 AND GAKG5=0 ORDER BY  1,2,3";
 
@@ -319,15 +311,12 @@ namespace WPFExcelReport
         {
             DataRow dr = dwABPOS.Table.Clone().NewRow();
             dr.ItemArray = dwABPOS.ItemArray;
-            DataSet ds = new DataSet();
 
             ABPOS = dr["ABPAUFKRS"].ToString() + "." + dr["ABPAUFLFD"].ToString() + "." + dr["ABPAUFPOS"].ToString();
             ABPOS = ThreadCount.ToString() + ": " + ABPOS;
 
             try
             {
-                string strGa = "", strVk = "", strAb = "";
-
                 GetVKPOS(dr);
 
                 GetZUTEI(dr);

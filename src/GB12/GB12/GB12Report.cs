@@ -47,8 +47,6 @@ namespace WPFExcelReport
         public void WriteExcelReport(string fileType)
         {
 
-            Queue columnsQueue = new Queue();
-
             string SheetName = "";
             string sheetRealName = "";
 
